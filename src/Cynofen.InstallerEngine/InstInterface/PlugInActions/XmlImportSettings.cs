@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using Cynofen.SystemStartEngine.Logging;
+using Cynofen.SupportClasses;
+
+namespace InstInterface.InstallerActions
+{
+	public class XmlImportSettingsAction : InstallerAction
+	{
+		private readonly List<XmlImportConf> importList = new List<XmlImportConf>();
+
+		private List<FileSystemInfo> sourceFiles;
+		public List<FileSystemInfo> SourceFiles
+		{
+			get { return sourceFiles; }
+			set { sourceFiles = value; }
+		}
+
+		private List<FileSystemInfo> targetFiles;
+		public List<FileSystemInfo> TargetFiles
+		{
+			get { return targetFiles; }
+			set { targetFiles = value; }
+		}
+
+		public List<XmlImportConf> ImportList
+		{
+			get { return importList; }
+		}
+
+		public override string Name
+		{
+			get
+			{
+				return Utils.getString("up_xmlimport");
+			}
+		}
+
+		public override bool Do()
+		{
+			XmlNode modNode = null;
+
+			foreach (XmlImportConf xml in importList)
+			{
+				string confSearch = xml.ConfigSearch.Replace("%CONFIG_LANG%", "");
+
+				List<FileSystemInfo> sourceFileInfo = SourceFiles.FindAll(
+					delegate(FileSystemInfo fsi)
+						{
+							return fsi.FullName.Contains(confSearch);
+						});
+
+				if (sourceFileInfo.Count == 0)
+				{
+					// Log a continue
+					Logger.Write(string.Format("Config with search \"{0}\" not found in source files. Skipped.", confSearch), Logger.MessageStatus.Warning);
+					continue;
+				}
+				if (sourceFileInfo.Count >= 2)
+				{
+					throw new ArgumentException(string.Format("Config with name \"{0}\" is more than once in source directory.", confSearch));
+				}
+				FileSystemInfo modFileInfo = sourceFileInfo[0];
+
+				List<FileSystemInfo> desFileInfo = TargetFiles.FindAll(
+					delegate(FileSystemInfo fsi)
+						{
+							return fsi.FullName.Contains(confSearch);
+						});
+
+				if (desFileInfo.Count == 0)
+				{
+					// Log a continue
+					Logger.Write(string.Format("Config with search \"{0}\" not found in destination files. Skipped.", confSearch), Logger.MessageStatus.Warning);
+					continue;
+				}
+				if (desFileInfo.Count >= 2)
+				{
+					throw new ArgumentException(string.Format("Config with name \"{0}\" is more than once in source directory.", confSearch));
+				}
+				FileSystemInfo desFileInfo1 = desFileInfo[0];
+
+				if (xml.ParamsList == null || xml.ParamsList.Count == 0)
+				{
+					try
+					{
+						File.Copy(modFileInfo.FullName, desFileInfo1.FullName, true);
+						Logger.Write(string.Format("Succesful import FULL XML from modificator to setting. ({0} -> {1})", modFileInfo.FullName, desFileInfo1.FullName));
+					}
+					catch (Exception e)
+					{
+						Logger.Write(Utils.getString("up_xmlimport_error_fulldecsripotn") + e, Logger.MessageStatus.Warning);
+					}
+					continue;
+				}
+
+				XmlDocument modificator = new XmlDocument();
+				XmlDocument settings = new XmlDocument();
+				modificator.XmlResolver = null;
+				settings.XmlResolver = null;
+				try
+				{
+					using (StreamReader sr = new StreamReader(modFileInfo.FullName, Utils.DetectEncodingUtf8OrAnsi(modFileInfo.FullName)))
+					{
+						modificator.Load(sr);
+					}
+
+					using (StreamReader sr = new StreamReader(desFileInfo1.FullName, Utils.DetectEncodingUtf8OrAnsi(desFileInfo1.FullName)))
+					{
+						settings.Load(sr);
+					}
+				}
+				catch (Exception e)
+				{
+					Logger.Write("Error loading XML:" + e, Logger.MessageStatus.Warning);
+					continue;
+				}
+
+				foreach (ParamSearch paramSearch in xml.ParamsList)
+				{
+					try
+					{
+						XmlNode settingsNode = modificator.SelectSingleNode(paramSearch.NodeSearch);
+
+						modNode = settings.SelectSingleNode(paramSearch.NodeSearch);
+
+						if (string.IsNullOrEmpty(paramSearch.AttributeName))
+						{
+							modNode.InnerText = settingsNode.InnerText;
+						}
+						else
+						{
+							modNode.Attributes[paramSearch.AttributeName].Value = settingsNode.Attributes[paramSearch.AttributeName].Value;
+						}
+
+						if (string.IsNullOrEmpty(paramSearch.AttributeName))
+							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, modNode.InnerText));
+						else
+							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, paramSearch.AttributeName, modNode.Attributes[paramSearch.AttributeName].Value));
+					}
+					catch (Exception e)
+					{
+						Logger.Write(Utils.getString("up_xmlimport_error_xmlnodedescript") + e, Logger.MessageStatus.Warning);
+					}
+				}
+
+				settings.Save(desFileInfo1.FullName);
+			}
+
+			return true;
+		}
+
+		public override void Undo()
+		{
+		}
+
+		public class XmlImportConf
+		{
+			/// <summary>
+			/// Vyhladava subor podla zadaneho Stringu (cast cesty)
+			/// Je mozne pouzit retazec: "%CONFIG_LANG%"
+			/// </summary>
+			public string ConfigSearch { get; set; } // Napriklad: %CONFIG_LANG%.xml
+
+			private readonly List<ParamSearch> paramsList = new List<ParamSearch>();
+			public List<ParamSearch> ParamsList
+			{
+				get { return paramsList; }
+			}
+
+			public XmlImportConf()
+			{
+			}
+		}
+
+		public struct ParamSearch
+		{
+			/// <summary>
+			/// Hľadaná cesta noduXML, ktorý obsahuje parameter návratu, vyhladávanie medzi súbormi vo Scripts resp. Settings, cez XPath
+			/// Prehľadá cez XPath celý súbor, takže nezáleží na umiestnení v xml.
+			/// </summary>
+			public string NodeSearch { get; set; }
+
+			/// <summary>
+			/// Ak je null do Inner Textu sa skopiruje.
+			/// </summary>
+			public string AttributeName { get; set; }
+
+			public ParamSearch(string nodeSearch)
+				: this()
+			{
+				NodeSearch = nodeSearch;
+			}
+
+			public ParamSearch(string nodeSearch, string attributeName)
+				: this(nodeSearch)
+			{
+				AttributeName = attributeName;
+			}
+		}
+	}
+}

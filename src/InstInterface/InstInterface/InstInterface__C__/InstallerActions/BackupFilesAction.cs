@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace InstInterface.InstallerActions
+{
+	public class BackupFilesAction : InstallerAction
+	{
+		public class FileCopyHistory
+		{
+			public FileSystemInfo SourcePath { get; set; }
+
+			public FileSystemInfo BackupPath { get; set; }
+		}
+
+		private readonly List<FileCopyHistory> _copyHistory = new List<FileCopyHistory>();
+
+		private readonly List<FileSystemInfo> _backupPathList = new List<FileSystemInfo>();
+
+		private string _backupDirectory;
+
+		private List<FileSystemInfo> _sourcePathList;
+
+		public override string Name => zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9966);
+
+		public string BackupDirectory
+		{
+			get
+			{
+				return _backupDirectory;
+			}
+			set
+			{
+				_backupDirectory = value;
+			}
+		}
+
+		public List<FileSystemInfo> SourcePathList
+		{
+			get
+			{
+				return _sourcePathList;
+			}
+			set
+			{
+				_sourcePathList = value;
+			}
+		}
+
+		public List<FileSystemInfo> BackupPathList => _backupPathList;
+
+		public override bool Do()
+		{
+			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9966), StartPercent, true);
+			try
+			{
+				for (int i = 0; i < SourcePathList.Count; i++)
+				{
+					if (SourcePathList[i] is DirectoryInfo)
+					{
+						if (!Directory.Exists(SourcePathList[i].FullName))
+						{
+							Logger.WriteW(string.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9994), Name, SourcePathList[i].FullName));
+							continue;
+						}
+						string text = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
+						if (!Directory.Exists(text))
+						{
+							Directory.CreateDirectory(text);
+						}
+						_copyHistory.Add(new FileCopyHistory
+						{
+							SourcePath = new DirectoryInfo(SourcePathList[i].FullName),
+							BackupPath = new DirectoryInfo(text)
+						});
+						_backupPathList.Add(new DirectoryInfo(text));
+						continue;
+					}
+					string text2 = SourcePathList[i].FullName;
+					string text3 = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
+					string text4 = Path.GetDirectoryName(text3);
+					if (!Directory.Exists(text4))
+					{
+						Directory.CreateDirectory(text4);
+					}
+					try
+					{
+						File.Copy(text2, text3, true);
+					}
+					catch (Exception ex)
+					{
+						Logger.WriteW(string.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10100), Name, ex));
+						continue;
+					}
+					_copyHistory.Add(new FileCopyHistory
+					{
+						SourcePath = new FileInfo(text2),
+						BackupPath = new FileInfo(text3)
+					});
+					_backupPathList.Add(new FileInfo(text3));
+					Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10190) + Path.GetFileName(SourcePathList[i].Name), (int)(StartPercent + (double)((EndPercent - StartPercent) * i) / (double)Math.Max(SourcePathList.Count - 1, 1)), false);
+				}
+			}
+			catch (Exception ex2)
+			{
+				Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10220) + Name + zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7102) + ex2, Logger.MessageStatus.Error);
+				Processor.InstallProcessError(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10258) + ex2.Message);
+				return false;
+			}
+			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10348), EndPercent, true);
+			return true;
+		}
+
+		public override void Undo()
+		{
+			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10392), EndPercent, true);
+			try
+			{
+				foreach (FileCopyHistory history in _copyHistory)
+				{
+					if (history.BackupPath is DirectoryInfo)
+					{
+						if (history.SourcePath.Exists)
+						{
+							continue;
+						}
+						Directory.CreateDirectory(history.SourcePath.FullName);
+						continue;
+					}
+					string text = Path.GetDirectoryName(history.SourcePath.FullName);
+					if (!Directory.Exists(text))
+					{
+						Directory.CreateDirectory(text);
+					}
+					File.Move(history.BackupPath.FullName, history.SourcePath.FullName);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10220) + Name + zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7102) + ex, Logger.MessageStatus.Error);
+				return;
+			}
+			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10428), StartPercent, true);
+		}
+	}
+}

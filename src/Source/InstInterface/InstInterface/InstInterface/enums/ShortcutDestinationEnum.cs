@@ -1,0 +1,8 @@
+namespace InstInterface
+{
+    public enum ShortcutDestinationEnum
+    {
+        Desctop,
+        ProgramsMenu
+    }
+}

@@ -1,0 +1,9 @@
+namespace InstInterface
+{
+    public enum ProductTypeEnum
+    {
+        Free,
+        Demo,
+        Full 
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace InstInterface.InstallerActions
+{
+    public class KillProcessesAction: InstallerAction
+    {
+        public override bool Do()
+        {
+            try {
+                Processor.ReportProgress("Terminating Processes", StartPercent, true);
+                foreach (Process process in Process.GetProcesses()) 
+                {
+                    try {
+                        if (process.MainModule.FileName.Contains(Path.GetFullPath(WorkingDirectory))) {
+                            Logger.Write("Killing process " + process.ProcessName);
+                            process.Kill();
+                        }
+                    } catch (Exception) {
+                    }
+                }
+            } catch (Exception err) {
+                Logger.Write("Error in " + this.Name + " install action" + "\r\n" + err, Logger.MessageStatus.Error);
+                Processor.InstallProcessError("Process with files could not be terminated. Exception: " + err.Message);
+                return false;
+            }
+            return true;
+        }
+
+        public override void Undo()
+        {
+
+        }
+
+        public override string Name {
+            get {
+                return "Terminate Processes";
+            }
+        }
+        public string WorkingDirectory { get; set; }
+    }
+}
