@@ -63,7 +63,7 @@ namespace InstInterface.Requirements
             try
             {
                 var parts = _testVersions[Version].Split('.');
-                Version minVersion = new Version(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]),ServicePack);
+                Version minVersion = new Version(int.Parse(parts[0]), int.Parse(parts[1]), 0,ServicePack);
 
                 isAvailable = Environment.OSVersion.Version.CompareTo(minVersion) >= 0;
                 Logger.Write("Requirement \t" + Name + " is \t" + isAvailable);

@@ -12,6 +12,24 @@ namespace InstInterface
     public static class Utils
     {
         /// <summary>
+        /// Тексты сообщений по их ключам.
+        /// </summary>
+        private static readonly Dictionary<string, string> strings = new Dictionary<string, string>
+        {
+            { "up_xmlimport", "Import of XML settings" },
+            { "up_xmlimport_error_fulldecsripotn", "Error while importing the whole XML file: " },
+            { "up_xmlimport_error_xmlnodedescript", "Error while importing an XML node: " }
+        };
+
+        /// <summary>
+        /// Возвращает текст сообщения по его ключу.
+        /// </summary>
+        public static string getString(string key)
+        {
+            return strings[key];
+        }
+
+        /// <summary>
         /// Клонирует все элементы списка.
         /// </summary>
         /// <typeparam name="T"></typeparam>

@@ -13,7 +13,7 @@ namespace InstInterface.InstallerActions
 
 		//------------------------------------------------------
 
-		private readonly List<FileSystemInfo> _pathList;
+		private readonly List<FileSystemInfo> _pathList = new List<FileSystemInfo>();
 
 		public List<FileSystemInfo> PathList
 		{
@@ -50,8 +50,8 @@ namespace InstInterface.InstallerActions
 				_pathList.Clear();
 
 				string key = string.IsNullOrEmpty(RegistryPath) ?
-					@"SOFTWARE\" + Product.ProductDescription.Manufacturer + @"\" + Product.ProductDescription.Locale +
-					@"\" + Product.ProductDescription.Name + @"\" + Product.ProductDescription.Version
+					@"Software\" + Product.ProductDescription.Manufacturer + @"\InstalledProducts\" + Product.ProductDescription.Locale +
+					"." + Product.ProductDescription.Name + "." + Product.ProductDescription.Version
 					: RegistryPath;
 
 				using(Microsoft.Win32.RegistryKey productHKCU = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key, false))

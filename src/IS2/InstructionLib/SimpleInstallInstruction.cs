@@ -21,7 +21,8 @@ namespace InstInterface {
             });
             lst.Add(new CreateUninstallerAction() {
                 StartPercent = 90,
-                UninstallDllName = SelfDllName
+                UninstallDllName = SelfDllName,
+                UninstallResourceName = SelfDllName
             });
             return lst;
         }

@@ -31,7 +31,7 @@ namespace InstInterface.InstallerActions
         }
 
         protected int actionNumber;
-        protected List<InstallerAction> actions;
+        protected List<InstallerAction> actions = new List<InstallerAction>();
 
         /// <summary>
         /// List of child actions.

@@ -10,7 +10,7 @@ namespace InstInterface.InstallerActions
 {
     public class CreateShortcutsAction : InstallerAction
     {
-        private readonly List<FileSystemInfo> _fileList;
+        private readonly List<FileSystemInfo> _fileList = new List<FileSystemInfo>();
 
         public override string Name
         {
@@ -36,7 +36,7 @@ namespace InstInterface.InstallerActions
 
                 foreach (ProductShortcut shortcut in ShortcutsForCreate)
                 {
-                    if (shortcut.Destination == ShortcutDestinationEnum.Desktop)
+                    if (shortcut.Destination == ShortcutDestinationEnum.Desctop)
                     {
                         string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                         IWshShell desktopShell = new WshShellClass();

@@ -43,7 +43,7 @@ namespace InstInterface.InstallerActions
 					this.Processor.ReportProgress("InstInterface.InstallerActions.RemoveFilesAction.RemovingPath" + Path.GetFileName(files[i].Name), this.m_percentComplete, true);
 					i = i + 1;
 				}
-				dirs.Sort(delegate(DirectoryInfo p1, DirectoryInfo p2) {return p2.FullName.Split(new string[] {"InstInterface.InstallerActions.RemoveFilesAction.1", "InstInterface.InstallerActions.RemoveFilesAction.2", "InstInterface.InstallerActions.RemoveFilesAction.3", "InstInterface.InstallerActions.RemoveFilesAction.4"}, StringSplitOptions.RemoveEmptyEntries).Length - p1.FullName.Split(new string[] {"InstInterface.InstallerActions.RemoveFilesAction.1", "InstInterface.InstallerActions.RemoveFilesAction.2", "InstInterface.InstallerActions.RemoveFilesAction.3", "InstInterface.InstallerActions.RemoveFilesAction.4"}, StringSplitOptions.RemoveEmptyEntries).Length;});
+				dirs.Sort(delegate(DirectoryInfo p1, DirectoryInfo p2) {return p2.FullName.Split(new string[] {@"\", @"/", @"//", @"\\"}, StringSplitOptions.RemoveEmptyEntries).Length - p1.FullName.Split(new string[] {@"\", @"/", @"//", @"\\"}, StringSplitOptions.RemoveEmptyEntries).Length;});
 				j = 0;
 				while (j < dirs.Count)
 				{

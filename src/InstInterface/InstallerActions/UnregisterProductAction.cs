@@ -5,7 +5,7 @@ namespace InstInterface.InstallerActions
 {
 	public class UnregisterProductAction : InstallerAction
 	{
-		private List<RegistryUtilities.RegKeyDump> m_keyDump;
+		private List<RegistryUtilities.RegKeyDump> m_keyDump = new List<RegistryUtilities.RegKeyDump>();
 
 		private ProductDescription m_updated;
 
@@ -37,7 +37,7 @@ namespace InstInterface.InstallerActions
 			prod = (this.Updated != null) ? this.Updated : this.Product.ProductDescription;
 			if (!prod.OldInstallStyle)
 			{
-				displayKey = string.Format("InstInterface.InstallerActions.UnregisterProductAction.DisplayProductWithLocale", prod.Locale, prod.Name, prod.Version);
+				displayKey = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\installshield_{0}_{1}_{2}", prod.Locale, prod.Name, prod.Version);
 			}
 			else
 			{
@@ -45,7 +45,7 @@ namespace InstInterface.InstallerActions
 			}
 			if (!prod.OldInstallStyle)
 			{
-				uninstallKey = string.Format("InstInterface.InstallerActions.UnregisterProductAction.UninstallProductWithVersionKey", prod.Name, prod.Locale, prod.Version);
+				uninstallKey = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}_{2}", prod.Name, prod.Locale, prod.Version);
 			}
 			else
 			{
@@ -56,7 +56,7 @@ namespace InstInterface.InstallerActions
 			{
 				string key1;
 				string key2;
-				key1 = "InstInterface.InstallerActions.UnregisterProductAction.KeyWithManufacturer" + prod.Manufacturer;
+				key1 = @"Software\" + prod.Manufacturer;
 				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key1, true))
 				{
 					using (RegistryKey testKey = parentKey.OpenSubKey(displayKey))
@@ -68,7 +68,7 @@ namespace InstInterface.InstallerActions
 					}
 					parentKey.DeleteSubKeyTree(displayKey);
 				}
-				key2 = "InstInterface.InstallerActions.UnregisterProductAction.KeyUninstallSettings";
+				key2 = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
 				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key2, true))
 				{
 					using (RegistryKey testKey = parentKey.OpenSubKey(uninstallKey))

@@ -107,9 +107,9 @@ namespace InstInterface.InstallerActions
                     this.Processor.ReportProgress("Registering installed files", startPercent, true);
                 }
 
-                using (RegistryKey appRegKey = Registry.CurrentUser.OpenSubKey(
+                using (RegistryKey appRegKey = Registry.CurrentUser.CreateSubKey(
                     @"Software\" + this.Product.ProductDescription.Manufacturer +
-                    @"\InstalledProducts\" + instanceID, true))
+                    @"\InstalledProducts\" + instanceID))
                 {
                     if (pathList != null)
                     {

@@ -207,8 +207,8 @@ namespace InstInterface.InstallerActions
 
         private void EnsureInsideTargetDir(string path, string entryName)
         {
-            string root = Path.GetFullPath(TargetDir).TrimEnd('\\', '/') + "\\";
-            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+            string root = Path.GetFullPath(TargetDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string full = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             if (!full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 throw new IOException("Archive entry '" + entryName + "' points outside the target directory.");
         }
@@ -262,8 +262,8 @@ namespace InstInterface.InstallerActions
             List<DirectoryInfo> directoryes =
                 new List<DirectoryInfo>(DotNet4Replacement.Linq.Cast<DirectoryInfo>(PathList.FindAll(p => p is DirectoryInfo)));
 
-            directoryes.Sort((p1, p2)=>p2.FullName.Split(@"\,@@".Split(',')
-                , StringSplitOptions.RemoveEmptyEntries).Length - p1.FullName.Split(@"\,@@".Split(',')
+            directoryes.Sort((p1, p2)=>p2.FullName.Split(@"\,@@,/".Split(',')
+                , StringSplitOptions.RemoveEmptyEntries).Length - p1.FullName.Split(@"\,@@,/".Split(',')
                 , StringSplitOptions.RemoveEmptyEntries).Length);
             for (int i = 0; i < files.Count; i++)
             {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using InstResources;
-using InstInterface.ObjectModel;
 using InstInterface;
 using Microsoft.Win32;
 

@@ -18,7 +18,7 @@ namespace InstInterface.InstallerActions
     {
 		#region private fields
 
-		private CompositeAction compAction;
+		private CompositeAction compAction = new CompositeAction();
 
         private List<ILicense> licenses;
         private string customInstallDir;

@@ -5,7 +5,7 @@ using System.Security;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-using Logger = BeldeNia.Logger;
+using Logger = InstInterface.Logger;
 
 namespace InstInterface.InstallerActions
 {

@@ -1,0 +1,10 @@
+namespace ModuleInit
+{
+    internal partial class ModuleInitializer
+    {
+        private static void InitializeInstance(ModuleInitializer instance)
+        {
+            isInitialized = true;
+        }
+    }
+}
