@@ -82,6 +82,7 @@ namespace InstInterface.Tests
         public virtual void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + Manufacturer, false);
+            Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0", false);
             foreach (string folder in new[] { Dir, "/" + Manufacturer })
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
@@ -123,8 +124,15 @@ namespace InstInterface.Tests
         }
 
         /// <summary>
-        /// The record of installed files that RegisterFiles keeps, read back as GetFileListAction reads it.
+        /// The record of installed files that RegisterFiles keeps: the path of its file ("" once all is unregistered),
+        /// and its content read back as GetFileListAction reads it.
         /// </summary>
+        internal object RecordValue()
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\" + Manufacturer + @"\InstalledProducts\ru.Prod.1.0\Files"))
+                return key.GetValue(null);
+        }
+
         internal List<string> RecordedFiles()
         {
             var list = Run(new GetFileListAction()).PathList;

@@ -161,7 +161,7 @@ namespace InstInterface.InstallerActions
                             {
                                 relativePath = folder.Replace(this.FolderPath + "\\", string.Empty);
                             }
-                            string destFolder = Path.Combine(this.CopyFolderPath, relativePath);
+                            string destFolder = Path.Combine(this.CopyFolderPath, relativePath.TrimStart('\\', '/'));
                             if (!Directory.Exists(destFolder))
                             {
                                 Directory.CreateDirectory(destFolder);
