@@ -4,7 +4,6 @@ namespace ModuleInit
     {
         private static void InitializeInstance(ModuleInitializer instance)
         {
-            isInitialized = true;
         }
     }
 }
