@@ -97,7 +97,7 @@ namespace InstInterface.Example
             }
             // The setup program's debug archive, which the uninstaller keeps beside its files.
             Directory.CreateDirectory(folder);
-            File.Copy(archive, Path.Combine(folder, "en_Demo_1.0_Debug.zip"), true);
+            if (File.Exists(archive)) File.Copy(archive, Path.Combine(folder, "en_Demo_1.0_Debug.zip"), true);
 
             instruction.Status = ProductInstructionStatusEnum.Install;
             instruction.DoActions();

@@ -11,6 +11,7 @@ namespace InstInterface.Tests
     public class InstallTests : TestBase
     {
         private string RegistrationKey => @"Software\" + Manufacturer + @"\" + UninstallKey + @"\installshield_ru_Prod_1.0";
+        private const string UninstallEntry = UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0";
 
         private TestProduct Install(string uninstallerResource = "TestArchive.zip")
         {
@@ -65,9 +66,15 @@ namespace InstInterface.Tests
             Assert.False(Directory.Exists(Path.Combine(Dir, "Prod")));
             Assert.False(Directory.Exists(Path.Combine(Dir, "ru_Prod_1.0")));
             Assert.Null(Registry.CurrentUser.OpenSubKey(RegistrationKey));
-            Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0"));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallEntry));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\" + Manufacturer + @"\InstalledProducts\ru.Prod.1.0"));
             Assert.False(Directory.Exists(programFolder));
             Assert.False(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), appData)));
+
+            Processor.Done = null;
+            Install();
+            Assert.Empty(Processor.Errors);
+            Assert.True(Processor.Done);
         }
 
         [Fact]
@@ -107,6 +114,7 @@ namespace InstInterface.Tests
             Assert.False(Processor.Done);
             Assert.False(Directory.Exists(Path.Combine(Dir, "Prod")));
             Assert.Null(Registry.CurrentUser.OpenSubKey(RegistrationKey));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallEntry));
         }
 
         [Fact]

@@ -67,6 +67,15 @@ namespace InstInterface.InstallerActions
 						}
 					}
 					parentKey.DeleteSubKeyTree(displayKey);
+					string productKey = string.Format(@"InstalledProducts\{0}.{1}.{2}", prod.Locale, prod.Name, prod.Version);
+					using (RegistryKey testKey = parentKey.OpenSubKey(productKey))
+					{
+						if (testKey != null)
+						{
+							this.m_keyDump.Add(RegistryUtilities.DumpKey(testKey));
+						}
+					}
+					parentKey.DeleteSubKeyTree(productKey, false);
 				}
 				key2 = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
 				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key2, true))

@@ -115,8 +115,9 @@ namespace InstInterface.InstallerActions
         {
             try
             {
-                string keyPath = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}",
+                string keyPath = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}_{2}",
                                         Product.ProductDescription.Name,
+                                        Product.ProductDescription.Locale,
                                         Product.ProductDescription.Version);
 
                 string subkey = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\installshield_{0}_{1}_{2}", Product.ProductDescription.Locale, Product.ProductDescription.Name, Product.ProductDescription.Version);
