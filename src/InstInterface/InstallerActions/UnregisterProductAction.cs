@@ -59,14 +59,6 @@ namespace InstInterface.InstallerActions
 				key1 = @"Software\" + prod.Manufacturer;
 				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key1, true))
 				{
-					using (RegistryKey testKey = parentKey.OpenSubKey(displayKey))
-					{
-						if (testKey != null)
-						{
-							this.m_keyDump.Add(RegistryUtilities.DumpKey(testKey));
-						}
-					}
-					parentKey.DeleteSubKeyTree(displayKey);
 					string productKey = string.Format(@"InstalledProducts\{0}.{1}.{2}", prod.Locale, prod.Name, prod.Version);
 					using (RegistryKey testKey = parentKey.OpenSubKey(productKey))
 					{
@@ -76,6 +68,14 @@ namespace InstInterface.InstallerActions
 						}
 					}
 					parentKey.DeleteSubKeyTree(productKey, false);
+					using (RegistryKey testKey = parentKey.OpenSubKey(displayKey))
+					{
+						if (testKey != null)
+						{
+							this.m_keyDump.Add(RegistryUtilities.DumpKey(testKey));
+						}
+					}
+					parentKey.DeleteSubKeyTree(displayKey);
 				}
 				key2 = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
 				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key2, true))
