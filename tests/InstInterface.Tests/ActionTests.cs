@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using InstInterface.InstallerActions;
 using Microsoft.Win32;
 using Xunit;
@@ -62,15 +61,17 @@ namespace InstInterface.Tests
         [Fact]
         public void SetLicensesActionSavesExtractsRegistersAndDeletesTheZip()
         {
-            byte[] content = File.ReadAllBytes(MakeZip("content.zip", "lic/key.lic"));
-            Run(new SetLicensesAction { Licenses = new List<ILicense> { new License { Content = content } }, LocalExtractDirectory = "lic.zip" });
+            var licenses = new List<ILicense>();
+            foreach (string entry in new[] { "lic/keyA.lic", "docs/readmeB.txt" })
+                licenses.Add(new License { Content = File.ReadAllBytes(MakeZip("content.zip", entry)) });
+            Run(new SetLicensesAction { Licenses = licenses, LocalExtractDirectory = "lic.zip" });
 
-            Assert.Equal("lic/key.lic", File.ReadAllText(Path.Combine(Dir, "key.lic")));
-            Assert.Contains(Path.Combine(Dir, "key.lic"), RecordedFiles());
-            string zip = Path.Combine(Dir, "ru_Prod_1.0_lic.zip");
-            for (int i = 0; i < 50 && File.Exists(zip); i++)
-                Thread.Sleep(100);
-            Assert.False(File.Exists(zip));
+            foreach (string entry in new[] { "lic/keyA.lic", "docs/readmeB.txt" })
+            {
+                Assert.Equal(entry, File.ReadAllText(Path.Combine(Dir, Path.GetFileName(entry))));
+                Assert.Contains(Path.Combine(Dir, Path.GetFileName(entry)), RecordedFiles());
+            }
+            Assert.False(File.Exists(Path.Combine(Dir, "ru_Prod_1.0_lic.zip")));
         }
 
         [Fact]

@@ -168,7 +168,7 @@ namespace InstInterface.InstallerActions
                                 { ;}
                             });
 
-                            new Thread(ts).Start();
+                            ts();
                         }
                         catch
                         { ;}                            
