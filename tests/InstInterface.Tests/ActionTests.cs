@@ -61,15 +61,17 @@ namespace InstInterface.Tests
         [Fact]
         public void SetLicensesActionSavesExtractsRegistersAndDeletesTheZip()
         {
+            string[] entries = { "lic/keyA.lic", "docs/readmeB.txt" };
             var licenses = new List<ILicense>();
-            foreach (string entry in new[] { "lic/keyA.lic", "docs/readmeB.txt" })
+            foreach (string entry in entries)
                 licenses.Add(new License { Content = File.ReadAllBytes(MakeZip("content.zip", entry)) });
             Run(new SetLicensesAction { Licenses = licenses, LocalExtractDirectory = "lic.zip" });
 
-            foreach (string entry in new[] { "lic/keyA.lic", "docs/readmeB.txt" })
+            var recorded = RecordedFiles();
+            foreach (string entry in entries)
             {
                 Assert.Equal(entry, File.ReadAllText(Path.Combine(Dir, Path.GetFileName(entry))));
-                Assert.Contains(Path.Combine(Dir, Path.GetFileName(entry)), RecordedFiles());
+                Assert.Contains(Path.Combine(Dir, Path.GetFileName(entry)), recorded);
             }
             Assert.False(File.Exists(Path.Combine(Dir, "ru_Prod_1.0_lic.zip")));
         }
