@@ -51,7 +51,7 @@ namespace InstInterface.Requirements
                     var subKey = rKey.OpenSubKey(@"v2.0.50727");
 
                     if (subKey != null)
-                        if (((int)subKey.GetValue(@"Install")) == 1)
+                        if (((int)subKey.GetValue(@"Install", 0)) == 1)
                         {
                             versions.Add(".NET2.0");
                         }
@@ -59,7 +59,7 @@ namespace InstInterface.Requirements
                     subKey = rKey.OpenSubKey(@"v3.0");
 
                     if (subKey != null)
-                        if (((int)subKey.GetValue(@"Install")) == 1)
+                        if (((int)subKey.GetValue(@"Install", 0)) == 1)
                         {
                             versions.Add(@"v3.0");
                         }
@@ -67,7 +67,7 @@ namespace InstInterface.Requirements
                     subKey = rKey.OpenSubKey(@"v3.5");
 
                     if (subKey != null)
-                        if (((int)subKey.GetValue(@"Install")) == 1)
+                        if (((int)subKey.GetValue(@"Install", 0)) == 1)
                         {
                             versions.Add(@"v3.5");
                         }
@@ -75,7 +75,7 @@ namespace InstInterface.Requirements
                     subKey = rKey.OpenSubKey(@"v3.5\Client");
 
                     if (subKey != null)
-                        if (((int)subKey.GetValue(@"Install")) == 1)
+                        if (((int)subKey.GetValue(@"Install", 0)) == 1)
                         {
                             versions.Add(".NET3.5Client");
                         }
@@ -84,7 +84,7 @@ namespace InstInterface.Requirements
 
                     if (subKey != null)
                     {
-                        if (((int) subKey.GetValue(@"Install")) == 1)
+                        if (((int) subKey.GetValue(@"Install", 0)) == 1)
                         {
                             versions.Add(".NET4.0");
                         }
@@ -175,6 +175,7 @@ namespace InstInterface.Requirements
                     pr.Start();
                     pr.WaitForExit();
                     var exit = pr.ExitCode;
+                    pr.Close();
                     if (SuccessCodes != null && SuccessCodes.Count > 0 && !SuccessCodes.Contains(exit))
                     {
                         isAvailable = false;

@@ -120,7 +120,9 @@ namespace InstInterface.Tests
         public void ProductRegistrationAndItsRemovalAreUndone()
         {
             string manufacturerKey = @"Software\" + Manufacturer + @"\" + UninstallKey + @"\installshield_ru_Prod_1.0";
-            string uninstallEntry = UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0";
+            string uninstallEntry = UninstallKey + @"\Prod_ru_1.0";
+            // A profile without the Uninstall key: the registration creates it.
+            Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
             var register = Run(new RegisterProductAction());
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(uninstallEntry))
                 Assert.Equal(Manufacturer, key.GetValue("Publisher"));

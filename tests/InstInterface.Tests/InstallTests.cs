@@ -11,7 +11,7 @@ namespace InstInterface.Tests
     public class InstallTests : TestBase
     {
         private string RegistrationKey => @"Software\" + Manufacturer + @"\" + UninstallKey + @"\installshield_ru_Prod_1.0";
-        private const string UninstallEntry = UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0";
+        private const string UninstallEntry = UninstallKey + @"\Prod_ru_1.0";
 
         private TestProduct Install(string uninstallerResource = "TestArchive.zip")
         {
@@ -30,6 +30,7 @@ namespace InstInterface.Tests
             Assert.True(Processor.Done);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistrationKey))
                 Assert.Equal("1.0", key.GetValue("DisplayVersion"));
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey(UninstallEntry));
             Assert.True(File.Exists(Path.Combine(Dir, "Prod/docs/guide.txt")));
             string uninstaller = Path.Combine(Dir, "ru_Prod_1.0");
             Assert.True(File.Exists(Path.Combine(uninstaller, "sub/b.txt")));

@@ -145,7 +145,7 @@ namespace InstInterface.Tests
         public void InstallDllActionRunsNgenForEachDllAndRemovesItsTempFolder()
         {
             string log = Path.Combine(Dir, "log.txt");
-            string temp = Path.Combine(Dir, "ngen");
+            string temp = Path.Combine(Dir, "ngen temp");
             Logger.LogPath = log;
             try
             {
@@ -195,7 +195,7 @@ namespace InstInterface.Tests
         public void KillProcessesActionKillsOnlyProcessesUnderItsFolder()
         {
             Process inside = StartCopyOfSleep(Path.Combine(Dir, "app"), "sleeper");
-            Process outside = StartCopyOfSleep(Path.Combine(Dir, "other"), "sleeper");
+            Process outside = StartCopyOfSleep(Path.Combine(Dir, "app2"), "sleeper");
 
             Run(new KillProcessesAction { WorkingDirectory = Dir + @"\app" });
 

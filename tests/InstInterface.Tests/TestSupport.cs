@@ -82,7 +82,7 @@ namespace InstInterface.Tests
         public virtual void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + Manufacturer, false);
-            Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + @"\" + UninstallKey + @"\Prod_ru_1.0", false);
+            Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + @"\Prod_ru_1.0", false);
             foreach (string folder in new[] { Dir, "/" + Manufacturer })
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);

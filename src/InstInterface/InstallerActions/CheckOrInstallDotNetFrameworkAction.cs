@@ -56,31 +56,31 @@ namespace InstInterface.InstallerActions
                 if (ndpKey != null)
                 {
                     RegistryKey k = ndpKey.OpenSubKey("v2.0.50727");
-                    if (k != null && (System.Int32)k.GetValue("Install") == 1)
+                    if (k != null && (System.Int32)k.GetValue("Install", 0) == 1)
                     {
                         ls.Add("v2.0");
                     }
 
                     k = ndpKey.OpenSubKey("v3.0");
-                    if (k != null && (System.Int32)k.GetValue("Install") == 1)
+                    if (k != null && (System.Int32)k.GetValue("Install", 0) == 1)
                     {
                         ls.Add("v3.0");
                     }
 
                     k = ndpKey.OpenSubKey("v3.5");
-                    if (k != null && (System.Int32)k.GetValue("Install") == 1)
+                    if (k != null && (System.Int32)k.GetValue("Install", 0) == 1)
                     {
                         ls.Add("v3.5");
                     }
 
                     k = ndpKey.OpenSubKey("v4\\Client");
-                    if (k != null && (System.Int32)k.GetValue("Install") == 1)
+                    if (k != null && (System.Int32)k.GetValue("Install", 0) == 1)
                     {
                         ls.Add("v4.0 Client");
                     }
 
                     k = ndpKey.OpenSubKey("v4\\Full");
-                    if (k != null && (System.Int32)k.GetValue("Install") == 1)
+                    if (k != null && (System.Int32)k.GetValue("Install", 0) == 1)
                     {
                         ls.Add("v4.0 Full");
                     }
@@ -88,8 +88,8 @@ namespace InstInterface.InstallerActions
                     k = ndpKey.OpenSubKey("v4\\Full");
                     if (k != null)
                     {
-                        string version = (string)k.GetValue("Version");
-                        int install = (int)k.GetValue("Install");
+                        string version = (string)k.GetValue("Version", "");
+                        int install = (int)k.GetValue("Install", 0);
                         if (version.StartsWith("4.0") && install == 1)
                         {
                             ls.Add("v4.0");
@@ -135,6 +135,7 @@ namespace InstInterface.InstallerActions
                     p.WaitForExit();
 
                     int exitCode = p.ExitCode;
+                    p.Close();
                     // Проверка кодов завершения
                     if (SuccessCodes != null && SuccessCodes.Count > 0 && !SuccessCodes.Contains(exitCode))
                         throw new Exception("Произошла ошибка во время установки .NET Framework");

@@ -45,7 +45,7 @@ namespace InstInterface.InstallerActions
 			}
 			if (!prod.OldInstallStyle)
 			{
-				uninstallKey = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}_{2}", prod.Name, prod.Locale, prod.Version);
+				uninstallKey = string.Format("{0}_{1}_{2}", prod.Name, prod.Locale, prod.Version);
 			}
 			else
 			{

@@ -14,11 +14,13 @@ namespace InstInterface.InstallerActions
                 foreach (Process process in Process.GetProcesses()) 
                 {
                     try {
-                        if (process.MainModule.FileName.Contains(Path.GetFullPath(WorkingDirectory))) {
+                        if (process.MainModule.FileName.StartsWith(Path.GetFullPath(WorkingDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal)) {
                             Logger.Write("Killing process " + process.ProcessName);
                             process.Kill();
                         }
                     } catch (Exception) {
+                    } finally {
+                        process.Dispose();
                     }
                 }
             } catch (Exception err) {

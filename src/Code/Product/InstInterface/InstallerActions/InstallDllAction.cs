@@ -112,23 +112,21 @@ namespace InstInterface.InstallerActions
                                                                                  var pro =
                                                                                      new ProcessStartInfo();
                                                                                  pro.FileName = ngen;
-                                                                                 pro.Arguments = "uninstall " +
-                                                                                                 dll;
+                                                                                 pro.Arguments = "uninstall \"" +
+                                                                                                 dll + "\"";
                                                                                  pro.CreateNoWindow = true;
                                                                                  pro.UseShellExecute = false;
                                                                                  pro.RedirectStandardOutput =
                                                                                      true;
-                                                                                 var exec = new Process
-                                                                                     {StartInfo = pro};
-                                                                                 if (Processor != null)
-                                                                                     Processor.
-                                                                                         ReportProgress(
-                                                                                         "Uninstalling " + Path.GetFileName(dll),
-                                                                                         StartPercent, false);
-                                                                                 exec.Start();
-                                                                                 exec.WaitForExit();
-                                                                                 if (exec.ExitCode != 0)
+                                                                                 using (var exec = new Process
+                                                                                     {StartInfo = pro})
                                                                                  {
+                                                                                     if (Processor != null)
+                                                                                         Processor.
+                                                                                             ReportProgress(
+                                                                                             "Uninstalling " + Path.GetFileName(dll),
+                                                                                             StartPercent, false);
+                                                                                     exec.Start();
                                                                                      string stderr = "";
                                                                                      try
                                                                                      {
@@ -143,10 +141,14 @@ namespace InstInterface.InstallerActions
                                                                                      catch
                                                                                      {
                                                                                      }
-                                                                                     Logger.WriteE(
-                                                                                         "Ngen Uninstall Error: " +
-                                                                                         dll + " message: " +
-                                                                                         stderr);
+                                                                                     exec.WaitForExit();
+                                                                                     if (exec.ExitCode != 0)
+                                                                                     {
+                                                                                         Logger.WriteE(
+                                                                                             "Ngen Uninstall Error: " +
+                                                                                             dll + " message: " +
+                                                                                             stderr);
+                                                                                     }
                                                                                  }
                                                                              }
                                                                              catch (Exception

@@ -25,7 +25,7 @@ namespace InstInterface.InstallerActions
         {
             try
             {
-                string subkeyCU = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}_{2}",
+                string subkeyCU = string.Format("{0}_{1}_{2}",
                                         Product.ProductDescription.Name,
                                         Product.ProductDescription.Locale,
                                         Product.ProductDescription.Version);
@@ -49,7 +49,7 @@ namespace InstInterface.InstallerActions
                 {    
                     try
                     {
-                        CurrentUser_Software_Manufacturer.DeleteSubKeyTree(subkeyCU);
+                        CurrentUser_Software_Manufacturer.DeleteSubKeyTree(keyPath);
                     }
                     catch
                     {
@@ -74,14 +74,14 @@ namespace InstInterface.InstallerActions
                         CurrentUser_Software_Manufacturer_Uninstall.SetValue("DisplayIcon", displayIcon);
                     }
 
-                    using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall = (RegistryKey)Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
+                    using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall = (RegistryKey)Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
                     {
                         subkeys = CurrentUser_Software_Windows_CurrentVersion_Uninstall.GetSubKeyNames();
                         using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield = (new List<string>(subkeys)).Contains("installshield") ? Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall", true) : Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
                         {
                             using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey = (new List<string>(CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield.GetSubKeyNames())).Contains(subkeyCU) ? CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield.OpenSubKey(subkeyCU, true) : CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield.CreateSubKey(subkeyCU))
                             {
-                                CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("DisplayName", subkeyCU);
+                                CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("DisplayName", Product.ProductDescription.Name);
                                 CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("DisplayIcon", displayIcon);
                                 CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("UninstallIcon", displayIcon + ",0");
                                 if (!string.IsNullOrEmpty(subkeyCU))
@@ -89,7 +89,7 @@ namespace InstInterface.InstallerActions
                                 if (!string.IsNullOrEmpty(Product.ProductDescription.Manufacturer))
                                     CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("Publisher", Product.ProductDescription.Manufacturer);
                                 if (Product.ProductDescription.UninstallIconName != null)
-                                    CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("UninstallIconFile", displayIcon + Product.ProductDescription.UninstallIconName);
+                                    CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("UninstallIconFile", displayIcon.Substring(0, displayIcon.LastIndexOf('\\') + 1) + Product.ProductDescription.UninstallIconName);
                                 if (!string.IsNullOrEmpty(Product.ProductDescription.HelpLink))
                                     CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield_ProductVersionKey.SetValue("HelpLink", Product.ProductDescription.HelpLink);
                                 if (!string.IsNullOrEmpty(Product.ProductDescription.URLInfoAbout))
@@ -115,7 +115,7 @@ namespace InstInterface.InstallerActions
         {
             try
             {
-                string keyPath = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{0}_{1}_{2}",
+                string keyPath = string.Format("{0}_{1}_{2}",
                                         Product.ProductDescription.Name,
                                         Product.ProductDescription.Locale,
                                         Product.ProductDescription.Version);
