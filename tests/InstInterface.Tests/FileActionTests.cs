@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
 using InstInterface.InstallerActions;
 using Xunit;
 
@@ -7,6 +9,11 @@ namespace InstInterface.Tests
 {
     public class FileActionTests : TestBase
     {
+        private class UnseekableStream : MemoryStream
+        {
+            public override bool CanSeek => false;
+        }
+
         private string Write(string relativePath, string text)
         {
             string path = Path.Combine(Dir, relativePath);
@@ -28,6 +35,19 @@ namespace InstInterface.Tests
 
             Assert.False(Directory.Exists(Path.Combine(Dir, "out")));
             Assert.Equal("", RecordValue());
+
+            // A streamed archive, whose entry sizes follow the data, that another reader holds open.
+            string text = new string('x', 100000), big = Path.Combine(Dir, "big.zip");
+            var streamed = new UnseekableStream();
+            using (var output = new ZipOutputStream(streamed))
+            {
+                output.PutNextEntry(new ZipEntry("big.txt"));
+                output.Write(Encoding.UTF8.GetBytes(text), 0, text.Length);
+            }
+            File.WriteAllBytes(big, streamed.ToArray());
+            using (File.OpenRead(big))
+                Run(new ExtractFilesAction { ArchivePath = big, TargetDir = Dir + @"\big" });
+            Assert.Equal(text, File.ReadAllText(Path.Combine(Dir, "big/big.txt")));
         }
 
         [Fact]
@@ -77,8 +97,7 @@ namespace InstInterface.Tests
 
             action.Undo();
 
-            Assert.False(File.Exists(Path.Combine(Dir, "dst/a.txt")));
-            Assert.False(File.Exists(Path.Combine(Dir, "dst/sub/b.txt")));
+            Assert.False(Directory.Exists(Path.Combine(Dir, "dst")));
         }
 
         [Fact]
@@ -111,17 +130,19 @@ namespace InstInterface.Tests
         {
             Write("src/a.txt", "a");
             Write("src/sub/b.txt", "b");
+            Write("src/sub/deep/c.txt", "c");
             var action = Run(new CopyFilesAction
             {
                 SourceDir = Dir + @"\src",
                 TargetDir = Dir + @"\dst",
-                RelativePathList = new List<FileSystemInfo> { new DirectoryInfo("sub"), new FileInfo("a.txt"), new FileInfo(@"sub\b.txt"), new FileInfo("gone.txt") },
+                RelativePathList = new List<FileSystemInfo> { new DirectoryInfo("sub"), new DirectoryInfo("sub/deep"), new FileInfo("a.txt"), new FileInfo(@"sub\b.txt"), new FileInfo("sub/deep/c.txt"), new FileInfo("gone.txt") },
                 RelativeMissList = new List<FileSystemInfo> { new FileInfo("gone.txt") },
                 WithRenameList = new List<CopyFilesAction.FileWithRename> { new CopyFilesAction.FileWithRename { FileInfo = new FileInfo("a.txt"), NewName = "renamed.txt" } },
                 NeedRegister = true
             });
 
             Assert.Equal("b", File.ReadAllText(Path.Combine(Dir, "dst/sub/b.txt")));
+            Assert.Equal("c", File.ReadAllText(Path.Combine(Dir, "dst/sub/deep/c.txt")));
             Assert.Equal("a", File.ReadAllText(Path.Combine(Dir, "dst/renamed.txt")));
             Assert.Contains(Path.Combine(Dir, "dst/a.txt"), RecordedFiles());
 
@@ -134,19 +155,22 @@ namespace InstInterface.Tests
         [Fact]
         public void BackupFilesActionBacksUpAndUndoPutsBack()
         {
+            string replaced = Write("kept/b.txt", "b");
             string file = Write("data/a.txt", "a");
             string folder = Path.Combine(Dir, "data/empty");
             Directory.CreateDirectory(folder);
             var action = Run(new BackupFilesAction
             {
                 BackupDirectory = Path.Combine(Dir, "backup"),
-                SourcePathList = new List<FileSystemInfo> { new FileInfo(file), new DirectoryInfo(folder) }
+                SourcePathList = new List<FileSystemInfo> { new FileInfo(replaced), new FileInfo(file), new DirectoryInfo(folder) }
             });
             Assert.Equal("a", File.ReadAllText(Path.Combine(Dir, "backup") + file.Remove(0, 2)));
 
             Directory.Delete(Path.Combine(Dir, "data"), true);
+            File.WriteAllText(replaced, "replaced");
             action.Undo();
 
+            Assert.Equal("b", File.ReadAllText(replaced));
             Assert.Equal("a", File.ReadAllText(file));
             Assert.True(Directory.Exists(folder));
         }

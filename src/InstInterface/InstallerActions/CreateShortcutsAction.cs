@@ -56,8 +56,12 @@ namespace InstInterface.InstallerActions
                     string menuFolder = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + '\\' + Product.ProductDescription.Manufacturer + '\\' + Product.ProductDescription.Name + '\\';
                     if (!Directory.Exists(menuFolder))
                     {
+                        string manufacturerFolder = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + '\\' + Product.ProductDescription.Manufacturer;
+                        bool manufacturerFolderCreated = !Directory.Exists(manufacturerFolder);
                         Directory.CreateDirectory(menuFolder);
                         _fileList.Add(new DirectoryInfo(menuFolder));
+                        if (manufacturerFolderCreated)
+                            _fileList.Add(new DirectoryInfo(manufacturerFolder));
                     }
 
                     WshShellClass menuShell = new WshShellClass();

@@ -231,7 +231,8 @@ namespace InstInterface.InstallerActions
                     Logger.MessageStatus.Error);
             }
 
-            Processor.ReportProgress("Unregister Files Done", this.StartPercent, true);
+            if (Processor != null)
+                Processor.ReportProgress("Unregister Files Done", this.StartPercent, true);
         }
 
         #endregion

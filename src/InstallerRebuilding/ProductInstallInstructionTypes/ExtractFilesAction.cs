@@ -63,6 +63,8 @@ namespace InstInterface.InstallerActions
                 ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 437;
 
             Stream archive = ExtractMode();
+            if (archive == null)
+                return false;
 
   ///////Вычисление полного количества записей        
             object zip = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(archive);
@@ -156,9 +158,10 @@ namespace InstInterface.InstallerActions
                             FileStream innerFile = fileInfo.Create();
                             try
                             {
-                                byte[] buffer = new byte[(int)((Stream)zip).Length];
-                                ((Stream)zip).Read(buffer, 0, buffer.Length);
-                                innerFile.Write(buffer, 0, buffer.Length);
+                                byte[] buffer = new byte[4096];
+                                int count;
+                                while ((count = ((Stream)zip).Read(buffer, 0, buffer.Length)) > 0)
+                                    innerFile.Write(buffer, 0, count);
                                 innerFile.Close();
                             }
                             finally
@@ -241,7 +244,7 @@ namespace InstInterface.InstallerActions
             }
             else
             {
-                archive = File.Open(ArchivePath, FileMode.Open);
+                archive = File.OpenRead(ArchivePath);
             }
             return archive;
         }
@@ -278,7 +281,8 @@ namespace InstInterface.InstallerActions
                 curPercent = files.Count > 1
                     ? (int)(StartPercent + (double)((EndPercent - StartPercent) * (files.Count - 1 - i)) / (double)(files.Count - 1))
                     : StartPercent;
-                ((IProductInstallInstructionProcessor)Processor).ReportProgress("Deleting files from " + System.IO.Path.GetFileName(PathList[i].Name) + "...", curPercent, false);
+                if (Processor != null)
+                    ((IProductInstallInstructionProcessor)Processor).ReportProgress("Deleting files from " + System.IO.Path.GetFileName(files[i].Name) + "...", curPercent, false);
             }
 
             for (int i = 0; i < directoryes.Count; i++)

@@ -136,7 +136,7 @@ namespace InstInterface.InstallerActions
 						if (string.IsNullOrEmpty(paramSearch.AttributeName))
 							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, modNode.InnerText));
 						else
-							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, paramSearch.AttributeName, modNode.Attributes[paramSearch.AttributeName].Value));
+							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} - {4} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, paramSearch.AttributeName, modNode.Attributes[paramSearch.AttributeName].Value));
 					}
 					catch (Exception e)
 					{

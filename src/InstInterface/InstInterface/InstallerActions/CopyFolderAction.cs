@@ -221,9 +221,9 @@ namespace InstInterface.InstallerActions
                 }
                 if (Directory.Exists(this.CopyFolderPath) && Directory.GetFiles(this.CopyFolderPath).Length == 0)
                 {
-                    if (Directory.GetDirectories(this.CopyFolderPath).Length == 0)
+                    if (Directory.GetFiles(this.CopyFolderPath, "*", SearchOption.AllDirectories).Length == 0)
                     {
-                        Directory.Delete(this.CopyFolderPath);
+                        Directory.Delete(this.CopyFolderPath, true);
                     }
                 }
             }

@@ -132,6 +132,7 @@ namespace InstInterface.InstallerActions
 					{
 						Directory.CreateDirectory(text);
 					}
+					File.Delete(history.SourcePath.FullName);
 					File.Move(history.BackupPath.FullName, history.SourcePath.FullName);
 				}
 			}

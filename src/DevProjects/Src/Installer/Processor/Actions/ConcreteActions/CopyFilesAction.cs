@@ -104,7 +104,7 @@ namespace InstInterface.InstallerActions
                     if (!(info is DirectoryInfo))
                         continue;
 
-                    targetDir = TargetDir + @"\" + info.Name;
+                    targetDir = TargetDir + @"\" + info;
 
                     if (!Directory.Exists(targetDir))
                     {
