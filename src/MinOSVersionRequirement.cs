@@ -65,7 +65,9 @@ namespace InstInterface.Requirements
                 var parts = _testVersions[Version].Split('.');
                 Version minVersion = new Version(int.Parse(parts[0]), int.Parse(parts[1]), 0,ServicePack);
 
-                isAvailable = Environment.OSVersion.Version.CompareTo(minVersion) >= 0;
+                Version osVersion = Environment.OSVersion.Version;
+                // Build numbers are not compared; the service pack is the revision's high word
+                isAvailable = new Version(osVersion.Major, osVersion.Minor, 0, osVersion.MajorRevision).CompareTo(minVersion) >= 0;
                 Logger.Write("Requirement \t" + Name + " is \t" + isAvailable);
             }
             catch (Exception ex)

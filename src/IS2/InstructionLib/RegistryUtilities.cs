@@ -69,8 +69,8 @@ namespace InstInterface {
             string[] names = sourceKey.GetSubKeyNames();
             for (int i = 0; i < names.Length; i++) {
                 string name = names[i];
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(name);
-                result.SubKeys.Add(DumpKey(sourceSubKey));
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(name))
+                    result.SubKeys.Add(DumpKey(sourceSubKey));
             }
             return result;
         }
@@ -96,7 +96,7 @@ namespace InstInterface {
                     target.SetValue(val.Name, val.Value, val.Kind);
                 }
                 foreach (RegKeyDump subDump in dump.SubKeys) {
-                    RestoreKey(subDump);
+                    RestoreKey(subDump).Close();
                 }
             }
             return target;

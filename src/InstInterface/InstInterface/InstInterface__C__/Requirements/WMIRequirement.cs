@@ -16,7 +16,9 @@ namespace InstInterface.Requirements
 		{
 			try
 			{
-				new ManagementObjectSearcher(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9934) + target).Get().ToString();
+				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9934) + target))
+				using (ManagementObjectCollection collection = searcher.Get())
+					collection.ToString();
 			}
 			catch (Exception ex)
 			{

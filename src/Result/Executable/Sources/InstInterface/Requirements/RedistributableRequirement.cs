@@ -93,6 +93,7 @@ namespace InstInterface.Requirements
                     process.WaitForExit();
 
                     exitCode = process.ExitCode;
+                    process.Close();
 
                     if (SuccessCodes != null && SuccessCodes.Count > 0 && !SuccessCodes.Contains(exitCode))
                     {
