@@ -53,10 +53,10 @@ namespace InstInterface.InstallerActions
                     if (shortcut.Destination != ShortcutDestinationEnum.ProgramsMenu)
                         continue;
 
-                    string menuFolder = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + '\\' + Product.ProductDescription.Manufacturer + '\\' + Product.ProductDescription.Name + '\\';
+                    string manufacturerFolder = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + '\\' + Product.ProductDescription.Manufacturer;
+                    string menuFolder = manufacturerFolder + '\\' + Product.ProductDescription.Name + '\\';
                     if (!Directory.Exists(menuFolder))
                     {
-                        string manufacturerFolder = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + '\\' + Product.ProductDescription.Manufacturer;
                         bool manufacturerFolderCreated = !Directory.Exists(manufacturerFolder);
                         Directory.CreateDirectory(menuFolder);
                         _fileList.Add(new DirectoryInfo(menuFolder));

@@ -158,10 +158,7 @@ namespace InstInterface.InstallerActions
                             FileStream innerFile = fileInfo.Create();
                             try
                             {
-                                byte[] buffer = new byte[4096];
-                                int count;
-                                while ((count = ((Stream)zip).Read(buffer, 0, buffer.Length)) > 0)
-                                    innerFile.Write(buffer, 0, count);
+                                ICSharpCode.SharpZipLib.Core.StreamUtils.Copy((Stream)zip, innerFile, new byte[4096]);
                                 innerFile.Close();
                             }
                             finally

@@ -11,10 +11,11 @@ namespace InstInterface.InstallerActions
         {
             try {
                 Processor.ReportProgress("Terminating Processes", StartPercent, true);
+                string folder = Path.GetFullPath(WorkingDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (Process process in Process.GetProcesses()) 
                 {
                     try {
-                        if (process.MainModule.FileName.StartsWith(Path.GetFullPath(WorkingDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal)) {
+                        if (process.MainModule.FileName.StartsWith(folder, StringComparison.Ordinal)) {
                             Logger.Write("Killing process " + process.ProcessName);
                             process.Kill();
                         }

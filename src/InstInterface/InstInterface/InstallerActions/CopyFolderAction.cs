@@ -219,12 +219,9 @@ namespace InstInterface.InstallerActions
                         File.Delete(text);
                     }
                 }
-                if (Directory.Exists(this.CopyFolderPath) && Directory.GetFiles(this.CopyFolderPath).Length == 0)
+                if (Directory.Exists(this.CopyFolderPath) && Directory.GetFiles(this.CopyFolderPath, "*", SearchOption.AllDirectories).Length == 0)
                 {
-                    if (Directory.GetFiles(this.CopyFolderPath, "*", SearchOption.AllDirectories).Length == 0)
-                    {
-                        Directory.Delete(this.CopyFolderPath, true);
-                    }
+                    Directory.Delete(this.CopyFolderPath, true);
                 }
             }
             catch (System.Exception)
