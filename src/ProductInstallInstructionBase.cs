@@ -279,12 +279,12 @@ namespace InstInterface
             {
                 if (UpdatedProduct.OldInstallStyle)
                 {
-                    InstructionProcessor.InstallPath = UpdatedProduct.InstallDir.Replace(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(4960), UpdatedProduct.Name), String.Empty);
+                    InstructionProcessor.InstallPath = UpdatedProduct.InstallDir.Replace(String.Format(StringTable.GetString(4960), UpdatedProduct.Name), String.Empty);
                 }
                 else
                 {
-                    string[] pathParts = UpdatedProduct.InstallDir.Split(new string[] { zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(4972) }, StringSplitOptions.RemoveEmptyEntries);
-                    InstructionProcessor.InstallPath = String.Join(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(4972), pathParts, 0, pathParts.Length - 3);
+                    string[] pathParts = UpdatedProduct.InstallDir.Split(new string[] { StringTable.GetString(4972) }, StringSplitOptions.RemoveEmptyEntries);
+                    InstructionProcessor.InstallPath = String.Join(StringTable.GetString(4972), pathParts, 0, pathParts.Length - 3);
                 }
                 actions.AddRange(UpdateActions());
                 shortcuts.AddRange(GetShortcuts());
@@ -296,7 +296,7 @@ namespace InstInterface
         /// </summary>
         public virtual void DoActions()
         {
-            InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(4978), 0, true);
+            InstructionProcessor.ReportProgress(StringTable.GetString(4978), 0, true);
             InitActions();
 
             for (actionNumber = 0; actionNumber < actions.Count; actionNumber++)
@@ -306,26 +306,26 @@ namespace InstInterface
                 actions[actionNumber].EndPercent = actionNumber < actions.Count - 1 ? actions[actionNumber + 1].StartPercent : 100;
                 try
                 {
-                    Logger.Write(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5032), actions[actionNumber].Name));
+                    Logger.Write(String.Format(StringTable.GetString(5032), actions[actionNumber].Name));
                     bool actionSuccess = actions[actionNumber].Do();
-                    Logger.Write(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5086), actions[actionNumber].Name, actionSuccess));
+                    Logger.Write(String.Format(StringTable.GetString(5086), actions[actionNumber].Name, actionSuccess));
                     if (!actionSuccess)
                     {
                         if (InstructionProcessor.IsAbortedByUser)
                         {
-                            InstructionProcessor.InstallProcessError(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5154));
+                            InstructionProcessor.InstallProcessError(StringTable.GetString(5154));
                             return;
                         }
                         else
                         {
-                            InstructionProcessor.InstallProcessError(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5190), actions[actionNumber].Name));
+                            InstructionProcessor.InstallProcessError(String.Format(StringTable.GetString(5190), actions[actionNumber].Name));
                             return;
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    InstructionProcessor.InstallProcessError(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5240) + ex.Message);
+                    InstructionProcessor.InstallProcessError(StringTable.GetString(5240) + ex.Message);
                     return;
                 }
             }
@@ -336,7 +336,7 @@ namespace InstInterface
             }
             else
             {
-                InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5284), 100, true);
+                InstructionProcessor.ReportProgress(StringTable.GetString(5284), 100, true);
                 try
                 {
                     Thread postAction = new Thread(PostActions);
@@ -349,19 +349,19 @@ namespace InstInterface
                         if (waitSeconds > 60)
                         {
                             postAction.Abort();
-                            InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5326), 100, true);
+                            InstructionProcessor.ReportProgress(StringTable.GetString(5326), 100, true);
                             break;
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5402) + ex.Message, 100, true);
+                    InstructionProcessor.ReportProgress(StringTable.GetString(5402) + ex.Message, 100, true);
                 }
-                InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5462), 100, true);
+                InstructionProcessor.ReportProgress(StringTable.GetString(5462), 100, true);
             }
 
-            InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5514), 100, true);
+            InstructionProcessor.ReportProgress(StringTable.GetString(5514), 100, true);
             Thread.Sleep(1000);
             InstructionProcessor.InstallProcessDone(true);
         }
@@ -375,15 +375,15 @@ namespace InstInterface
             {
                 try
                 {
-                    Logger.Write(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5564), actions[rollbackNumber].Name));
+                    Logger.Write(String.Format(StringTable.GetString(5564), actions[rollbackNumber].Name));
                     actions[rollbackNumber].Undo();
                 }
                 catch (Exception ex)
                 {
-                    Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5622) + ex, Logger.MessageStatus.Warning);
+                    Logger.Write(StringTable.GetString(5622) + ex, Logger.MessageStatus.Warning);
                 }
             }
-            InstructionProcessor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5698), 0, true);
+            InstructionProcessor.ReportProgress(StringTable.GetString(5698), 0, true);
             Thread.Sleep(1000);
             InstructionProcessor.InstallProcessDone(false);
         }
@@ -400,36 +400,36 @@ namespace InstInterface
         /// </summary>
         public void UninstallPostActions()
         {
-            Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5744) + UninstallIsDeleteFromProgramFiles.ToString());
+            Logger.Write(StringTable.GetString(5744) + UninstallIsDeleteFromProgramFiles.ToString());
             if (UninstallIsDeleteFromProgramFiles)
             {
                 try
                 {
-                    Directory.Delete(String.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5806), InstructionProcessor.ChosenPath, ProductDescription.Locale, ProductDescription.Name, ProductDescription.Version), true);
-                    Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5840));
+                    Directory.Delete(String.Format(StringTable.GetString(5806), InstructionProcessor.ChosenPath, ProductDescription.Locale, ProductDescription.Name, ProductDescription.Version), true);
+                    Logger.Write(StringTable.GetString(5840));
                 }
                 catch (Exception ex)
                 {
-                    Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5916) + ex, Logger.MessageStatus.Warning);
+                    Logger.Write(StringTable.GetString(5916) + ex, Logger.MessageStatus.Warning);
                 }
             }
 
-            Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(5990) + UninstallIsDeleteFromAppData.ToString());
+            Logger.Write(StringTable.GetString(5990) + UninstallIsDeleteFromAppData.ToString());
             if (UninstallIsDeleteFromAppData)
             {
                 try
                 {
-                    Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(6040) + ProductAppDataPath);
+                    Logger.Write(StringTable.GetString(6040) + ProductAppDataPath);
                     string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                     if (!String.IsNullOrEmpty(ProductAppDataPath))
                     {
                         Directory.Delete(Path.Combine(appDataPath, ProductAppDataPath), true);
-                        Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(6078));
+                        Logger.Write(StringTable.GetString(6078));
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(6148) + ex, Logger.MessageStatus.Warning);
+                    Logger.Write(StringTable.GetString(6148) + ex, Logger.MessageStatus.Warning);
                 }
             }
         }

@@ -21,7 +21,7 @@ namespace InstInterface.InstallerActions
 
 		private List<FileSystemInfo> _sourcePathList;
 
-		public override string Name => zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9966);
+		public override string Name => StringTable.GetString(9966);
 
 		public string BackupDirectory
 		{
@@ -51,7 +51,7 @@ namespace InstInterface.InstallerActions
 
 		public override bool Do()
 		{
-			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9966), StartPercent, true);
+			Processor.ReportProgress(StringTable.GetString(9966), StartPercent, true);
 			try
 			{
 				for (int i = 0; i < SourcePathList.Count; i++)
@@ -60,7 +60,7 @@ namespace InstInterface.InstallerActions
 					{
 						if (!Directory.Exists(SourcePathList[i].FullName))
 						{
-							Logger.WriteW(string.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9994), Name, SourcePathList[i].FullName));
+							Logger.WriteW(string.Format(StringTable.GetString(9994), Name, SourcePathList[i].FullName));
 							continue;
 						}
 						string text = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
@@ -89,7 +89,7 @@ namespace InstInterface.InstallerActions
 					}
 					catch (Exception ex)
 					{
-						Logger.WriteW(string.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10100), Name, ex));
+						Logger.WriteW(string.Format(StringTable.GetString(10100), Name, ex));
 						continue;
 					}
 					_copyHistory.Add(new FileCopyHistory
@@ -98,22 +98,22 @@ namespace InstInterface.InstallerActions
 						BackupPath = new FileInfo(text3)
 					});
 					_backupPathList.Add(new FileInfo(text3));
-					Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10190) + Path.GetFileName(SourcePathList[i].Name), (int)(StartPercent + (double)((EndPercent - StartPercent) * i) / (double)Math.Max(SourcePathList.Count - 1, 1)), false);
+					Processor.ReportProgress(StringTable.GetString(10190) + Path.GetFileName(SourcePathList[i].Name), (int)(StartPercent + (double)((EndPercent - StartPercent) * i) / (double)Math.Max(SourcePathList.Count - 1, 1)), false);
 				}
 			}
 			catch (Exception ex2)
 			{
-				Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10220) + Name + zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7102) + ex2, Logger.MessageStatus.Error);
-				Processor.InstallProcessError(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10258) + ex2.Message);
+				Logger.Write(StringTable.GetString(10220) + Name + StringTable.GetString(7102) + ex2, Logger.MessageStatus.Error);
+				Processor.InstallProcessError(StringTable.GetString(10258) + ex2.Message);
 				return false;
 			}
-			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10348), EndPercent, true);
+			Processor.ReportProgress(StringTable.GetString(10348), EndPercent, true);
 			return true;
 		}
 
 		public override void Undo()
 		{
-			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10392), EndPercent, true);
+			Processor.ReportProgress(StringTable.GetString(10392), EndPercent, true);
 			try
 			{
 				foreach (FileCopyHistory history in _copyHistory)
@@ -138,10 +138,10 @@ namespace InstInterface.InstallerActions
 			}
 			catch (Exception ex)
 			{
-				Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10220) + Name + zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7102) + ex, Logger.MessageStatus.Error);
+				Logger.Write(StringTable.GetString(10220) + Name + StringTable.GetString(7102) + ex, Logger.MessageStatus.Error);
 				return;
 			}
-			Processor.ReportProgress(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(10428), StartPercent, true);
+			Processor.ReportProgress(StringTable.GetString(10428), StartPercent, true);
 		}
 	}
 }

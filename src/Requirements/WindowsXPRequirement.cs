@@ -5,7 +5,7 @@ namespace InstInterface.Requirements
 {
 	public class WindowsXPRequirement : ProductRequirement
 	{
-		public override string Name => zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9448);
+		public override string Name => StringTable.GetString(9448);
 
 		public string MinVersion { get; set; }
 
@@ -20,14 +20,14 @@ namespace InstInterface.Requirements
 			else
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				stringBuilder.AppendLine(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9520));
-				stringBuilder.Append(string.Format(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(9650), MinVersion));
+				stringBuilder.AppendLine(StringTable.GetString(9520));
+				stringBuilder.Append(string.Format(StringTable.GetString(9650), MinVersion));
 				isAvailable = false;
 				isWarning = true;
 				WarningText = stringBuilder.ToString();
 				BreakProccess = true;
 			}
-			Logger.Write(zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7052) + Name + zbbeBlkZOUjskgK6X7.L1lZtLpFtsTVQoeCku.y5MUtIFQPg(7102) + isAvailable);
+			Logger.Write(StringTable.GetString(7052) + Name + StringTable.GetString(7102) + isAvailable);
 		}
 	}
 }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 
-namespace zbbeBlkZOUjskgK6X7
+namespace InstInterface
 {
     /// <summary>
     /// Таблица строк: текст по его смещению в блоке строк.
     /// </summary>
-    internal static class L1lZtLpFtsTVQoeCku
+    internal static class StringTable
     {
         private static readonly Dictionary<int, string> texts = new Dictionary<int, string>
         {
@@ -52,7 +52,7 @@ namespace zbbeBlkZOUjskgK6X7
             { 10428, "Backup is restored." },
         };
 
-        internal static string y5MUtIFQPg(int id)
+        internal static string GetString(int id)
         {
             return texts[id];
         }
