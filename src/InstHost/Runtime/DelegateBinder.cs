@@ -11,20 +11,19 @@ namespace InstHost.Runtime
 
 		public DelegateBinder()
 		{
-			GqRmjJvDI8HJSCa2BaN(this);
+			InitializeInstance(this);
 		}
 		static DelegateBinder()
 		{
-			module = Type.GetTypeFromHandle(typeof(DelegateBinder).TypeHandle).Assembly.ManifestModule;
+			module = typeof(DelegateBinder).Assembly.ManifestModule;
 		}
 		internal static void BindDelegates(int typeToken)
 		{
 			Type type = module.ResolveType(33554432 + typeToken);
 			FieldInfo[] fields = type.GetFields();
-			int num = 0;
-			for (; num < fields.Length; num++)
+			for (int i = 0; i < fields.Length; i++)
 			{
-				FieldInfo fieldInfo = fields[num];
+				FieldInfo fieldInfo = fields[i];
 				MethodInfo methodInfo = (MethodInfo)module.ResolveMethod(fieldInfo.MetadataToken + 100663296);
 				fieldInfo.SetValue(null, Delegate.CreateDelegate(type, methodInfo));
 			}

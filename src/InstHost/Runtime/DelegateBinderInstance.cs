@@ -2,7 +2,7 @@ namespace InstHost.Runtime
 {
     internal partial class DelegateBinder
     {
-        private static void GqRmjJvDI8HJSCa2BaN(object o)
+        private static void InitializeInstance(object o)
         {
         }
     }
