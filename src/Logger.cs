@@ -26,7 +26,7 @@ namespace InstInterface
     
     private static int mProcessId;
     
-    private static string mLogFileDirectory;
+    private static string mLogPath;
     /// <summary>
     ///     Process id for write logs.
     ///     This propery is not readonly, because of the logic of setup logic of the Windows Installer services  
@@ -38,8 +38,8 @@ namespace InstInterface
     ///    Path to log file.
     /// </summary>
     public static string LogPath { [MethodImpl(MethodImplOptions.NoInlining)]
-    get { return mLogFileDirectory; } [MethodImpl(MethodImplOptions.NoInlining)]
-    set { mLogFileDirectory = value; } }
+    get { return mLogPath; } [MethodImpl(MethodImplOptions.NoInlining)]
+    set { mLogPath = value; } }
     /// <summary>
     ///     Write message to logile.
     /// </summary>

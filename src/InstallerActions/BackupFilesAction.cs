@@ -63,29 +63,29 @@ namespace InstInterface.InstallerActions
 							Logger.WriteW(string.Format(StringTable.GetString(9994), Name, SourcePathList[i].FullName));
 							continue;
 						}
-						string text = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
-						if (!Directory.Exists(text))
+						string backupFolder = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
+						if (!Directory.Exists(backupFolder))
 						{
-							Directory.CreateDirectory(text);
+							Directory.CreateDirectory(backupFolder);
 						}
 						_copyHistory.Add(new FileCopyHistory
 						{
 							SourcePath = new DirectoryInfo(SourcePathList[i].FullName),
-							BackupPath = new DirectoryInfo(text)
+							BackupPath = new DirectoryInfo(backupFolder)
 						});
-						_backupPathList.Add(new DirectoryInfo(text));
+						_backupPathList.Add(new DirectoryInfo(backupFolder));
 						continue;
 					}
-					string text2 = SourcePathList[i].FullName;
-					string text3 = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
-					string text4 = Path.GetDirectoryName(text3);
-					if (!Directory.Exists(text4))
+					string sourceFile = SourcePathList[i].FullName;
+					string backupFile = BackupDirectory + SourcePathList[i].FullName.Remove(0, 2);
+					string backupFileFolder = Path.GetDirectoryName(backupFile);
+					if (!Directory.Exists(backupFileFolder))
 					{
-						Directory.CreateDirectory(text4);
+						Directory.CreateDirectory(backupFileFolder);
 					}
 					try
 					{
-						File.Copy(text2, text3, true);
+						File.Copy(sourceFile, backupFile, true);
 					}
 					catch (Exception ex)
 					{
@@ -94,17 +94,17 @@ namespace InstInterface.InstallerActions
 					}
 					_copyHistory.Add(new FileCopyHistory
 					{
-						SourcePath = new FileInfo(text2),
-						BackupPath = new FileInfo(text3)
+						SourcePath = new FileInfo(sourceFile),
+						BackupPath = new FileInfo(backupFile)
 					});
-					_backupPathList.Add(new FileInfo(text3));
+					_backupPathList.Add(new FileInfo(backupFile));
 					Processor.ReportProgress(StringTable.GetString(10190) + Path.GetFileName(SourcePathList[i].Name), (int)(StartPercent + (double)((EndPercent - StartPercent) * i) / (double)Math.Max(SourcePathList.Count - 1, 1)), false);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Logger.Write(StringTable.GetString(10220) + Name + StringTable.GetString(7102) + ex2, Logger.MessageStatus.Error);
-				Processor.InstallProcessError(StringTable.GetString(10258) + ex2.Message);
+				Logger.Write(StringTable.GetString(10220) + Name + StringTable.GetString(7102) + ex, Logger.MessageStatus.Error);
+				Processor.InstallProcessError(StringTable.GetString(10258) + ex.Message);
 				return false;
 			}
 			Processor.ReportProgress(StringTable.GetString(10348), EndPercent, true);
@@ -127,10 +127,10 @@ namespace InstInterface.InstallerActions
 						Directory.CreateDirectory(history.SourcePath.FullName);
 						continue;
 					}
-					string text = Path.GetDirectoryName(history.SourcePath.FullName);
-					if (!Directory.Exists(text))
+					string sourceFolder = Path.GetDirectoryName(history.SourcePath.FullName);
+					if (!Directory.Exists(sourceFolder))
 					{
-						Directory.CreateDirectory(text);
+						Directory.CreateDirectory(sourceFolder);
 					}
 					File.Delete(history.SourcePath.FullName);
 					File.Move(history.BackupPath.FullName, history.SourcePath.FullName);

@@ -127,10 +127,10 @@ namespace InstInterface.InstallerActions
                                                                                              "Uninstalling " + Path.GetFileName(dll),
                                                                                              StartPercent, false);
                                                                                      exec.Start();
-                                                                                     string stderr = "";
+                                                                                     string output = "";
                                                                                      try
                                                                                      {
-                                                                                         stderr =
+                                                                                         output =
                                                                                              new StreamReader(
                                                                                                  exec.
                                                                                                      StandardOutput
@@ -147,7 +147,7 @@ namespace InstInterface.InstallerActions
                                                                                          Logger.WriteE(
                                                                                              "Ngen Uninstall Error: " +
                                                                                              dll + " message: " +
-                                                                                             stderr);
+                                                                                             output);
                                                                                      }
                                                                                  }
                                                                              }

@@ -73,19 +73,19 @@ namespace InstInterface.InstallerActions
                 return false;
             }
 
-            ProcessStartInfo tpi = new ProcessStartInfo
+            ProcessStartInfo startInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = "regsvr32.exe"
             };
-            tpi.UseShellExecute = false;
-            tpi.Arguments = "/s \"" + directory + fileName + "\"";
+            startInfo.UseShellExecute = false;
+            startInfo.Arguments = "/s \"" + directory + fileName + "\"";
 
-            Process tp;
+            Process process;
             try
             {
-                tp = Process.Start(tpi);
-                if (tp == null)
+                process = Process.Start(startInfo);
+                if (process == null)
                 {
                     throw new Exception("Не удалось запустить процесс!");
                 }
@@ -101,17 +101,17 @@ namespace InstInterface.InstallerActions
             for (; i < 10; i++)
             {
                 Thread.Sleep(1000);
-                if (tp.HasExited)
+                if (process.HasExited)
                 {
                     break;
                 }
             }
 
-            if (!tp.HasExited)
+            if (!process.HasExited)
             {
                 try
                 {
-                    tp.Kill();
+                    process.Kill();
                 }
                 catch { }
                 Processor.InstallProcessError("Регистрация библиотеки прошла слишком долго");
@@ -119,10 +119,10 @@ namespace InstInterface.InstallerActions
                 return false;
             }
 
-            if (tp.HasExited && tp.ExitCode != 0)
+            if (process.HasExited && process.ExitCode != 0)
             {
                 Processor.InstallProcessError("Регистрация библиотеки завершилась неудачей");
-                Logger.WriteE($"Не удачный код выхода регистрационного процесса: {tp.ExitCode}");
+                Logger.WriteE($"Не удачный код выхода регистрационного процесса: {process.ExitCode}");
                 return false;
             }
 

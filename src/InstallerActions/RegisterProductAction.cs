@@ -5,8 +5,6 @@ using System.Security;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-using Logger = InstInterface.Logger;
-
 namespace InstInterface.InstallerActions
 {
     public class RegisterProductAction : InstallerAction
@@ -65,7 +63,7 @@ namespace InstInterface.InstallerActions
                     {                     
                     }
 
-                    using (RegistryKey CurrentUser_Software_Manufacturer_Uninstall = (RegistryKey)CurrentUser_Software_Manufacturer.CreateSubKey(keyPath))
+                    using (RegistryKey CurrentUser_Software_Manufacturer_Uninstall = CurrentUser_Software_Manufacturer.CreateSubKey(keyPath))
                     {
                         CurrentUser_Software_Manufacturer_Uninstall.SetValue("DisplayName", Product.ProductDescription.TypeID);
                         CurrentUser_Software_Manufacturer_Uninstall.SetValue("DisplayVersion", Product.ProductDescription.Version);
@@ -74,7 +72,7 @@ namespace InstInterface.InstallerActions
                         CurrentUser_Software_Manufacturer_Uninstall.SetValue("DisplayIcon", displayIcon);
                     }
 
-                    using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall = (RegistryKey)Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
+                    using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
                     {
                         subkeys = CurrentUser_Software_Windows_CurrentVersion_Uninstall.GetSubKeyNames();
                         using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_Uninstall_installshield = (new List<string>(subkeys)).Contains("installshield") ? Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall", true) : Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
@@ -115,22 +113,22 @@ namespace InstInterface.InstallerActions
         {
             try
             {
-                string keyPath = string.Format("{0}_{1}_{2}",
+                string subkeyCU = string.Format("{0}_{1}_{2}",
                                         Product.ProductDescription.Name,
                                         Product.ProductDescription.Locale,
                                         Product.ProductDescription.Version);
 
-                string subkey = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\installshield_{0}_{1}_{2}", Product.ProductDescription.Locale, Product.ProductDescription.Name, Product.ProductDescription.Version);
+                string keyPath = string.Format(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\installshield_{0}_{1}_{2}", Product.ProductDescription.Locale, Product.ProductDescription.Name, Product.ProductDescription.Version);
                 string softwareName = @"Software\" + Product.ProductDescription.Manufacturer;
 
                 using (RegistryKey CurrentUser_Software_Manufacturer = Registry.CurrentUser.OpenSubKey(softwareName, true))
                 {
-                    CurrentUser_Software_Manufacturer.DeleteSubKeyTree(subkey);
+                    CurrentUser_Software_Manufacturer.DeleteSubKeyTree(keyPath);
                 }
 
                 using (RegistryKey CurrentUser_Software_Windows_CurrentVersion_UninstallParentKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall", true))
                 {
-                    CurrentUser_Software_Windows_CurrentVersion_UninstallParentKey.DeleteSubKey(keyPath);
+                    CurrentUser_Software_Windows_CurrentVersion_UninstallParentKey.DeleteSubKey(subkeyCU);
                 }
             }
             catch (Exception e)

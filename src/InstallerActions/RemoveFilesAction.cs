@@ -51,9 +51,9 @@ namespace InstInterface.InstallerActions
 					{
 						Directory.Delete(dirs[j].FullName);
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						Logger.Write("InstInterface.InstallerActions.RemoveFilesAction.Warning" + this.Name + "InstInterface.InstallerActions.RemoveFilesAction.Message" + ex2, Logger.MessageStatus.Warning);
+						Logger.Write("InstInterface.InstallerActions.RemoveFilesAction.Warning" + this.Name + "InstInterface.InstallerActions.RemoveFilesAction.Message" + ex, Logger.MessageStatus.Warning);
 					}
 					j = j + 1;
 				}

@@ -54,10 +54,10 @@ namespace InstInterface.InstallerActions
 			this.m_keyDump.Clear();
 			try
 			{
-				string key1;
-				string key2;
-				key1 = @"Software\" + prod.Manufacturer;
-				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key1, true))
+				string manufacturerKeyPath;
+				string uninstallKeyPath;
+				manufacturerKeyPath = @"Software\" + prod.Manufacturer;
+				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(manufacturerKeyPath, true))
 				{
 					string productKey = string.Format(@"InstalledProducts\{0}.{1}.{2}", prod.Locale, prod.Name, prod.Version);
 					using (RegistryKey testKey = parentKey.OpenSubKey(productKey))
@@ -77,8 +77,8 @@ namespace InstInterface.InstallerActions
 					}
 					parentKey.DeleteSubKeyTree(displayKey);
 				}
-				key2 = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
-				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key2, true))
+				uninstallKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+				using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(uninstallKeyPath, true))
 				{
 					using (RegistryKey testKey = parentKey.OpenSubKey(uninstallKey))
 					{

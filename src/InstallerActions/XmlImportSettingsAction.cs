@@ -38,7 +38,7 @@ namespace InstInterface.InstallerActions
 
 		public override bool Do()
 		{
-			XmlNode modNode = null;
+			XmlNode settingsNode = null;
 
 			foreach (XmlImportConf xml in importList)
 			{
@@ -78,14 +78,14 @@ namespace InstInterface.InstallerActions
 				{
 					throw new ArgumentException(string.Format("Config with name \"{0}\" is more than once in source directory.", confSearch));
 				}
-				FileSystemInfo desFileInfo1 = desFileInfo[0];
+				FileSystemInfo settingsFileInfo = desFileInfo[0];
 
 				if (xml.ParamsList == null || xml.ParamsList.Count == 0)
 				{
 					try
 					{
-						File.Copy(modFileInfo.FullName, desFileInfo1.FullName, true);
-						Logger.Write(string.Format("Succesful import FULL XML from modificator to setting. ({0} -> {1})", modFileInfo.FullName, desFileInfo1.FullName));
+						File.Copy(modFileInfo.FullName, settingsFileInfo.FullName, true);
+						Logger.Write(string.Format("Succesful import FULL XML from modificator to setting. ({0} -> {1})", modFileInfo.FullName, settingsFileInfo.FullName));
 					}
 					catch (Exception e)
 					{
@@ -105,7 +105,7 @@ namespace InstInterface.InstallerActions
 						modificator.Load(sr);
 					}
 
-					using (StreamReader sr = new StreamReader(desFileInfo1.FullName, Utils.DetectEncodingUtf8OrAnsi(desFileInfo1.FullName)))
+					using (StreamReader sr = new StreamReader(settingsFileInfo.FullName, Utils.DetectEncodingUtf8OrAnsi(settingsFileInfo.FullName)))
 					{
 						settings.Load(sr);
 					}
@@ -120,23 +120,23 @@ namespace InstInterface.InstallerActions
 				{
 					try
 					{
-						XmlNode settingsNode = modificator.SelectSingleNode(paramSearch.NodeSearch);
+						XmlNode modNode = modificator.SelectSingleNode(paramSearch.NodeSearch);
 
-						modNode = settings.SelectSingleNode(paramSearch.NodeSearch);
+						settingsNode = settings.SelectSingleNode(paramSearch.NodeSearch);
 
 						if (string.IsNullOrEmpty(paramSearch.AttributeName))
 						{
-							modNode.InnerText = settingsNode.InnerText;
+							settingsNode.InnerText = modNode.InnerText;
 						}
 						else
 						{
-							modNode.Attributes[paramSearch.AttributeName].Value = settingsNode.Attributes[paramSearch.AttributeName].Value;
+							settingsNode.Attributes[paramSearch.AttributeName].Value = modNode.Attributes[paramSearch.AttributeName].Value;
 						}
 
 						if (string.IsNullOrEmpty(paramSearch.AttributeName))
-							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, modNode.InnerText));
+							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} Succesfull imported", modFileInfo.FullName, settingsFileInfo.FullName, paramSearch.NodeSearch, settingsNode.InnerText));
 						else
-							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} - {4} Succesfull imported", modFileInfo.FullName, desFileInfo1.FullName, paramSearch.NodeSearch, paramSearch.AttributeName, modNode.Attributes[paramSearch.AttributeName].Value));
+							Logger.Write(string.Format("XmlImport: {0}({1}) - {2} - {3} - {4} Succesfull imported", modFileInfo.FullName, settingsFileInfo.FullName, paramSearch.NodeSearch, paramSearch.AttributeName, settingsNode.Attributes[paramSearch.AttributeName].Value));
 					}
 					catch (Exception e)
 					{
@@ -144,7 +144,7 @@ namespace InstInterface.InstallerActions
 					}
 				}
 
-				settings.Save(desFileInfo1.FullName);
+				settings.Save(settingsFileInfo.FullName);
 			}
 
 			return true;
