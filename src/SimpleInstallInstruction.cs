@@ -12,7 +12,7 @@ namespace InstInterface {
 
         protected override List<InstallerAction> InstallActions() {
             List<InstallerAction> lst = new List<InstallerAction>();
-            lst.Add(new RegisterProductAction() { StartPercent = 000 });
+            lst.Add(new RegisterProductAction() { StartPercent = 0 });
             lst.Add(new ExtractFilesAction() {
                 StartPercent = 10,
                 NeedRegister = true,
@@ -30,7 +30,7 @@ namespace InstInterface {
         protected override List<InstallerAction> UninstallActions() {
             List<InstallerAction> lst = new List<InstallerAction>();
 
-            GetFileListAction getFileListAction = new GetFileListAction() { StartPercent = 00 };
+            GetFileListAction getFileListAction = new GetFileListAction() { StartPercent = 0 };
             lst.Add(getFileListAction);
             lst.Add(new RemoveFilesAction() { StartPercent = 10, PathList = getFileListAction.PathList });
             lst.Add(new UnregisterProductAction() { StartPercent = 90 });

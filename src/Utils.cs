@@ -96,8 +96,8 @@ namespace InstInterface
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ProgramFilesx86() {
             return OSVersionInfo.OSBits == OSVersionInfo.SoftwareArchitecture.Bit64 ?
-                (string)Environment.GetEnvironmentVariable("ProgramFiles(x86)")
-                : (string)(Environment.GetEnvironmentVariable("ProgramFiles"));
+                Environment.GetEnvironmentVariable("ProgramFiles(x86)")
+                : Environment.GetEnvironmentVariable("ProgramFiles");
         }
 
         /// <summary>

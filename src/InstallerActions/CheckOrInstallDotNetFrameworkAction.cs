@@ -110,19 +110,19 @@ namespace InstInterface.InstallerActions
         public override bool Do()
         {
             Processor.ReportProgress(Name, StartPercent, true);
-            string s = string.Format(@"{0}aaa\", System.IO.Path.GetTempPath());
+            string tempDir = string.Format(@"{0}aaa\", System.IO.Path.GetTempPath());
 
-            if (!Directory.Exists(s))
+            if (!Directory.Exists(tempDir))
             {
-                Directory.CreateDirectory(s);
+                Directory.CreateDirectory(tempDir);
             }
 
             try
             {
                 if (!GetAllDotNetVersions().Contains(VersionDotNet))
                 {
-                    byte[] bin = (byte[])(ResourcesProvider.GetResource(ResourceName));
-                    string path = string.Format(@"{0}\{1}", s, ResourceName);
+                    byte[] bin = ResourcesProvider.GetResource(ResourceName);
+                    string path = string.Format(@"{0}\{1}", tempDir, ResourceName);
                     File.WriteAllBytes(path, bin);
 
                     ProcessStartInfo startinfo = new ProcessStartInfo();
@@ -149,8 +149,8 @@ namespace InstInterface.InstallerActions
             }
             finally
             {
-                if (Directory.Exists(s))
-                    Directory.Delete(s, true);
+                if (Directory.Exists(tempDir))
+                    Directory.Delete(tempDir, true);
             }
             Processor.ReportProgress("Установка .NET Framework завершена успешно.", EndPercent, true);
             return true;

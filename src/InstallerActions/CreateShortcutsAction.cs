@@ -66,7 +66,7 @@ namespace InstInterface.InstallerActions
 
                     WshShellClass menuShell = new WshShellClass();
                     string menuShortcutPath = menuFolder + '\\' + shortcut.Name + ".lnk";
-                    IWshShortcut menuShortcut = (IWshShortcut)((IWshShell)menuShell).CreateShortcut(menuShortcutPath);
+                    IWshShortcut menuShortcut = (IWshShortcut)menuShell.CreateShortcut(menuShortcutPath);
                     menuShortcut.TargetPath = shortcut.TargetPath;
                     menuShortcut.WindowStyle = 1;
                     menuShortcut.IconLocation = shortcut.IconLocation;

@@ -15,7 +15,7 @@ namespace InstInterface.InstallerActions
 
         #endregion
 
-        #region proeprites
+        #region properties
         
 
         public override string Name
@@ -35,7 +35,7 @@ namespace InstInterface.InstallerActions
 
         private bool AbortProcess
         {
-            get { return (Processor != null) && (((IProductInstallInstructionProcessor)Processor).IsAbortedByUser); }
+            get { return (Processor != null) && (Processor.IsAbortedByUser); }
         }
 
         public bool Overwrite { get; set; }
@@ -67,7 +67,7 @@ namespace InstInterface.InstallerActions
                 return false;
 
   ///////Вычисление полного количества записей        
-            object zip = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(archive);
+            ICSharpCode.SharpZipLib.Zip.ZipInputStream zip = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(archive);
 
             int sumFiles = 0;
             try
@@ -76,8 +76,7 @@ namespace InstInterface.InstallerActions
                 ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry;
                 do
                 {
-                    ICSharpCode.SharpZipLib.Zip.ZipInputStream z = zip as ICSharpCode.SharpZipLib.Zip.ZipInputStream;
-                    zipEntry = z.GetNextEntry();
+                    zipEntry = zip.GetNextEntry();
                     if (zipEntry != null)
                     {
                         zipContent.Add(zipEntry);
@@ -95,12 +94,12 @@ namespace InstInterface.InstallerActions
             catch (Exception e)
             {
                 Logger.Write("Error " + this.Name + " : " + e, Logger.MessageStatus.Error);
-                if (Processor != null) ((IProductInstallInstructionProcessor)Processor).InstallProcessError("En error occurred while file unpacking.");
+                if (Processor != null) Processor.InstallProcessError("En error occurred while file unpacking.");
                 return false;
             }
             finally
             {
-                ((Stream)zip).Close();
+                zip.Close();
                 archive.Close();
                 archive.Dispose();
             }
@@ -109,7 +108,7 @@ namespace InstInterface.InstallerActions
 
             #region Extract and copy
 
-            if (Processor != null) ((IProductInstallInstructionProcessor) Processor).ReportProgress("Unpacking... (options) - {0}", StartPercent, true);
+            if (Processor != null) Processor.ReportProgress("Unpacking... (options) - {0}", StartPercent, true);
 
             Stream file = ExtractMode();
             zip = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(file);
@@ -118,8 +117,7 @@ namespace InstInterface.InstallerActions
             {
                 while (true)
                 {
-                    ICSharpCode.SharpZipLib.Zip.ZipInputStream zipInputStream = zip as ICSharpCode.SharpZipLib.Zip.ZipInputStream;
-                    ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = zipInputStream.GetNextEntry();
+                    ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = zip.GetNextEntry();
                     if (zipEntry == null) break;
 
                     string targetFile;
@@ -145,7 +143,7 @@ namespace InstInterface.InstallerActions
                         targetFile = targetFile.Replace("@@", "\\");
                         EnsureInsideTargetDir(targetFile, zipEntry.Name);
                         curPercent = (int)(StartPercent + (((double)i / (double)sumFiles) * (EndPercent - StartPercent)));
-                        if (Processor != null) ((IProductInstallInstructionProcessor)Processor).ReportProgress("Unpacking... " + Path.GetFileName(targetFile), this.curPercent, false);
+                        if (Processor != null) Processor.ReportProgress("Unpacking... " + Path.GetFileName(targetFile), this.curPercent, false);
                         FileInfo fileInfo = new FileInfo(targetFile);
                         string directory = Path.GetDirectoryName(targetFile);
                         if (!Directory.Exists(directory))
@@ -158,13 +156,13 @@ namespace InstInterface.InstallerActions
                             FileStream innerFile = fileInfo.Create();
                             try
                             {
-                                ICSharpCode.SharpZipLib.Core.StreamUtils.Copy((Stream)zip, innerFile, new byte[4096]);
+                                ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(zip, innerFile, new byte[4096]);
                                 innerFile.Close();
                             }
                             finally
                             {
                                 if (innerFile != null)
-                                    ((IDisposable) innerFile).Dispose();
+                                    innerFile.Dispose();
                             }
                         }
                         PathList.Add(fileInfo);
@@ -178,12 +176,12 @@ namespace InstInterface.InstallerActions
             {
                 Logger.Write("Error " + this.Name + " : " + e, Logger.MessageStatus.Error);
                 if (Processor != null)
-                    ((IProductInstallInstructionProcessor)Processor).InstallProcessError("En error occurred while file unpacking.");
+                    Processor.InstallProcessError("En error occurred while file unpacking.");
                 return false;
             }
             finally
             {
-                ((Stream)zip).Close();
+                zip.Close();
                 file.Close();
                 file.Dispose();
             }
@@ -195,7 +193,7 @@ namespace InstInterface.InstallerActions
             #endregion
 
             if (Processor != null)
-                ((IProductInstallInstructionProcessor)Processor).ReportProgress("Extract finish", EndPercent, true);
+                Processor.ReportProgress("Extract finish", EndPercent, true);
             if (NeedRegister)
             {
                 if (Product != null)
@@ -235,7 +233,7 @@ namespace InstInterface.InstallerActions
                 {
                     Logger.Write("Error " + this.Name + " : " + e, Logger.MessageStatus.Error);
                     if (Processor != null)
-                        ((IProductInstallInstructionProcessor)Processor).InstallProcessError("En error occurred while open embedded archive resource.");
+                        Processor.InstallProcessError("En error occurred while open embedded archive resource.");
                     return null;
                 }
             }
@@ -259,10 +257,10 @@ namespace InstInterface.InstallerActions
 
             List<FileInfo> files =
                 new List<FileInfo>(DotNet4Replacement.Linq.Cast<FileInfo>(PathList.FindAll(p => p is FileInfo)));
-            List<DirectoryInfo> directoryes =
+            List<DirectoryInfo> directories =
                 new List<DirectoryInfo>(DotNet4Replacement.Linq.Cast<DirectoryInfo>(PathList.FindAll(p => p is DirectoryInfo)));
 
-            directoryes.Sort((p1, p2)=>p2.FullName.Split(@"\,@@,/".Split(',')
+            directories.Sort((p1, p2)=>p2.FullName.Split(@"\,@@,/".Split(',')
                 , StringSplitOptions.RemoveEmptyEntries).Length - p1.FullName.Split(@"\,@@,/".Split(',')
                 , StringSplitOptions.RemoveEmptyEntries).Length);
             for (int i = 0; i < files.Count; i++)
@@ -279,14 +277,14 @@ namespace InstInterface.InstallerActions
                     ? (int)(StartPercent + (double)((EndPercent - StartPercent) * (files.Count - 1 - i)) / (double)(files.Count - 1))
                     : StartPercent;
                 if (Processor != null)
-                    ((IProductInstallInstructionProcessor)Processor).ReportProgress("Deleting files from " + System.IO.Path.GetFileName(files[i].Name) + "...", curPercent, false);
+                    Processor.ReportProgress("Deleting files from " + System.IO.Path.GetFileName(files[i].Name) + "...", curPercent, false);
             }
 
-            for (int i = 0; i < directoryes.Count; i++)
+            for (int i = 0; i < directories.Count; i++)
             {
                 try
                 {
-                    Directory.Delete(directoryes[i].FullName);
+                    Directory.Delete(directories[i].FullName);
                 }
                 catch (Exception e)
                 {

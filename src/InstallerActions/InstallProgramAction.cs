@@ -20,7 +20,7 @@ namespace InstInterface.InstallerActions
             }
 
             try {
-                byte[] data = (byte[]) ResourcesProvider.GetResource(ResourceName);
+                byte[] data = ResourcesProvider.GetResource(ResourceName);
 
                 string tempForInstaller = string.Format("{0}\\{1}.exe", installerFolder, ResourceName);
                 File.WriteAllBytes(tempForInstaller, data);

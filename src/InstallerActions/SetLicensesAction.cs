@@ -122,17 +122,16 @@ namespace InstInterface.InstallerActions
                         directory = CustomInstallDir;
                     }
 
-                    var licInfo = Product as IProductInstallInstruction;
-                    ProductDescription temp;
+                    ProductDescription description;
                     if (Product != null)
                     {
-                        temp = licInfo.ProductDescription;
+                        description = Product.ProductDescription;
                     }
                     else
                     {
-                        temp = CustomProduct;
+                        description = CustomProduct;
                     }
-                    path = string.Format("{0}\\{1}_{2}_{3}_{4}", directory, temp.Locale, temp.Name, temp.Version, this.LocalExtractDirectory);
+                    path = string.Format("{0}\\{1}_{2}_{3}_{4}", directory, description.Locale, description.Name, description.Version, this.LocalExtractDirectory);
                 }
                 zips.Add(path);
 
@@ -158,26 +157,16 @@ namespace InstInterface.InstallerActions
                         Thread.Sleep(1000);
                         try
                         {
-                            ThreadStart ts = new ThreadStart(delegate()
-                            {
-                                try
-                                {
-                                    File.Delete(path);
-                                }
-                                catch
-                                { ;}
-                            });
-
-                            ts();
+                            File.Delete(path);
                         }
                         catch
-                        { ;}                            
+                        { ;}
                         return true;
                     }
                 });
             }
 
-            compAction.Product = Product as IProductInstallInstruction;
+            compAction.Product = Product;
             compAction.Processor = Processor;
             compAction.StartPercent = this.StartPercent;
             compAction.EndPercent = this.EndPercent;
